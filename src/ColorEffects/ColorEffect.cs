@@ -363,17 +363,17 @@ namespace TorveDor.ColorEffects
     {
         public static void Render(ref EngineComponents.Layer layer)
         {
-            // Rows 1 to 7 are painted; row 0 is not given a colour here.
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color1, 1);
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color2, 2);
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color3, 3);
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color4, 4);
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color5, 5);
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color6, 6);
-            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color7, 7);
+            // Color1 to Color7 paint rows 0 to 6.
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color1, 0);
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color2, 1);
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color3, 2);
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color4, 3);
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color5, 4);
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color6, 5);
+            Helpers.ColorWholeRow(ref layer, layer.Colors.DefinedRows.Color7, 6);
 
-            // Mouse lights take rows 1, 3, 4, 5 and 6; Color2 and Color7 are not used on the
-            // mouse.
+            // Mouse lights take the colours of rows 0, 2, 3, 4 and 5; Color2 and Color7 are not
+            // used on the mouse.
             layer.Mouse.ColorLight(0, layer.Colors.DefinedRows.Color1);
             layer.Mouse.ColorLight(1, layer.Colors.DefinedRows.Color3);
             layer.Mouse.ColorLight(2, layer.Colors.DefinedRows.Color4);

@@ -70,8 +70,6 @@ namespace TorveDor.Controls
         {
             InitializeComponent();
             this.Owner = owner;
-            // owner is dereferenced here, so a null owner throws, unlike the other dialogs.
-            System.Console.WriteLine(string.Format("{0} - {1} - {2}", owner, owner.Left, owner.Top));
             this.customYesNoDialogLabel.Text = question;
             this.customYesNoDialogYesButton.Content = StringDB.GetMessage("customYesNoDialogYesButton");
             this.customYesNoDialogNoButton.Content = StringDB.GetMessage("customYesNoDialogNoButton");

@@ -2,7 +2,6 @@ namespace TorveDor.EngineComponents
 {
     using MaskEffects;
     using ColorEffects;
-    using CUE.NET.Devices.Keyboard.Enums;
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Media;
@@ -10,7 +9,6 @@ namespace TorveDor.EngineComponents
     using System.Collections.ObjectModel;
     using System;
     using System.Windows.Threading;
-    using CUE.NET.Devices.Keyboard;
     using NAudio.Wave;
     using TorveDor.Support_Classes;
 
@@ -368,9 +366,9 @@ namespace TorveDor.EngineComponents
                                 // If there's no keyboard, or no keyboard profile, we can't do anything.
                                 EngineState.State = "NoDevices";
                             }
-                            else
+                            else if (GenerateFrame())
                             {
-                                GenerateFrame();
+                                framesRendered++;
                             }
                             break;
                         }
@@ -403,8 +401,6 @@ namespace TorveDor.EngineComponents
                     case "RequestStop":
                         {
                             EngineState.State = "WaitingForStop";
-                            // StopOutput is async void and returns at its first await, so Stop can
-                            // run while the output task is still sending.
                             StopOutput();
                             Stop();
                             EngineState.State = "Stopped";
@@ -477,8 +473,6 @@ namespace TorveDor.EngineComponents
                             break;
                         }
                 }
-                // This counts loop iterations in every state, not just rendered frames.
-                framesRendered++;
                 TimeSpan ts = DateTime.Now - frameStartTime;
 
                 // The Time to sleep is 1000 ms / FPS - Render Time
@@ -680,11 +674,11 @@ namespace TorveDor.EngineComponents
         /// <summary>
         /// Requests the deviceOutputTask to stop and waits for it to finish.
         /// </summary>
-        private async void StopOutput()
+        private void StopOutput()
         {
             Log.NewMessage(Log.LogSeverityLevel.Minor, StringDB.GetLog("logEngineStoppingOutput"));
             deviceOutputTaskStopRequested = true;
-            await deviceOutputTask;
+            deviceOutputTask.Wait();
         }
 
         /// <summary>

@@ -129,8 +129,8 @@ namespace TorveDor.MaskEffects
             // Get the position of this colum as a percentage
             double percent = ((double)col - first) / ((double)last - (double)1 - first);
 
-            // Return the position based on our log setting
-            if (layer.SpectroSettings.LogarithmicFrequency)
+            // Linear position unless the log setting is on
+            if (!layer.SpectroSettings.LogarithmicFrequency)
               return (int) (percent*maxWidth);
 
             // Apply log scaling
