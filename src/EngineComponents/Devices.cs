@@ -89,7 +89,7 @@ namespace TorveDor.EngineComponents
 
     public class DeviceHandler
     {
-        public static string KeyMapsDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KeyMaps");
+        private static string KeyMapsDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KeyMaps");
         /// <summary>
         /// The layout choices: "None", and each key map that ships with the program.
         /// </summary>
