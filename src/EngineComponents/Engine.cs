@@ -8,8 +8,6 @@ namespace TorveDor.EngineComponents
     using System.Threading;
     using System.Collections.ObjectModel;
     using System;
-    using System.Windows.Threading;
-    using NAudio.Wave;
     using TorveDor.Support_Classes;
 
     public class RandomLightsSettings
@@ -332,15 +330,13 @@ namespace TorveDor.EngineComponents
         private static Task keyboardOutputTask;
         private static Task mouseOutputTask;
 
-        private static RawInputHandler rih = new RawInputHandler();
+        private static RawInputHandler rawInputHandler = new RawInputHandler();
 
 
 
         public Engine()
         {
-            var keys = new KeyData[149];
-
-            rih.BuildDictionary();
+            rawInputHandler.BuildDictionary();
 
 
             // The main loop runs on the constructor's thread and only returns on RequestStop, so
@@ -498,9 +494,9 @@ namespace TorveDor.EngineComponents
             StartOutput();
             // Loading the profile touches UI-bound collections, so it has to run on the dispatcher
             // thread.
-            Application.Current.Dispatcher.Invoke((Action)(() => {
+            Application.Current.Dispatcher.Invoke(() => {
                 Support_Classes.Profiles.Load(Support_Classes.Profiles.ProfilesDirectory, Properties.Settings.Default.LastUsedProfile);
-            }));
+            });
             Log.NewMessage(Log.LogSeverityLevel.Minor, StringDB.GetLog("logEngineStarted"));
         }
 
@@ -602,7 +598,6 @@ namespace TorveDor.EngineComponents
             // RenderedKeys is swapped by reference for a freshly built array, so the output thread
             // sees either the old frame or the new one, never a half-built array.
             RenderedKeys = keys;
-            Array.Copy(keys, RenderedKeys, keys.Length);
 
             return true;
         }
@@ -707,7 +702,7 @@ namespace TorveDor.EngineComponents
                         {
                             deviceOutput.UpdateKeyboard(SelectedDevices.Keyboard.Pointer, RenderedKeys);
                         }
-                    };
+                    }
                     if (SelectedDevices.Mouse?.Pointer != null)
                     {
                         deviceOutput.UpdateMouse(SelectedDevices.Mouse.Pointer, RenderedKeys);
