@@ -75,7 +75,7 @@ namespace TorveDor.MaskEffects
             {
                 mouseLight.SetNew(EngineComponents.AudioCapture.masterPeakValue);
             }
-            layer.Mouse.AddAll((mouseLight.GetLum(100)));
+            layer.Mouse.AddAll(mouseLight.GetLum(100));
 
             // Map colors to keyboard
             if (layer.SpectroSettings.UseFadeTime)
@@ -127,7 +127,7 @@ namespace TorveDor.MaskEffects
         private static int CalculateBinPos(int col, int first, int last, int maxWidth, ref EngineComponents.Layer layer)
         {
             // Get the position of this colum as a percentage
-            double percent = ((double)col - first) / ((double)last - (double)1 - first);
+            double percent = ((double)col - first) / ((double)last - 1 - first);
 
             // Linear position unless the log setting is on
             if (!layer.SpectroSettings.LogarithmicFrequency)
@@ -159,8 +159,8 @@ namespace TorveDor.MaskEffects
             {
                 double percent;
                 if (layer.SpectroSettings.LogarithmicFrequency)
-                    percent = Math.Log(xPos, maxWidth) / ((double)highestBin - (double)lowestBin);
-                else percent = xPos / ((double) highestBin - (double) lowestBin);
+                    percent = Math.Log(xPos, maxWidth) / ((double)highestBin - lowestBin);
+                else percent = xPos / ((double) highestBin - lowestBin);
 
                 lfmag += percent*layer.SpectroSettings.FrequencyBoost;
             }
